@@ -205,7 +205,7 @@ namespace VisualInsight
 			DataCommand cmd = new DataCommand("GetProjectList");
 			cmd.Add("orgname", orgname, ParameterDirection.Input);
 			var ds = (DataSet)cmd.Execute(true);
-			return DataAccessManager.DataTableToJSON(ds.Tables[0]);
+			return PDF.DataTableToJSON(ds.Tables[0]);
 
 		}
 		public object GetProjectDetails(long projectId, System.Web.UI.Page page)
@@ -214,7 +214,7 @@ namespace VisualInsight
 			DataCommand cmd = new DataCommand("GetProjectDetails");
 			cmd.Add("projectId", projectId, ParameterDirection.Input);
 			var ds = (DataSet)cmd.Execute(true);
-			return DataAccessManager.DataTableToJSON(ds.Tables[0]);
+			return PDF.DataTableToJSON(ds.Tables[0]);
 
 		}
 		public object GetProjectTemplates(ProjectDetail project, System.Web.UI.Page page)
@@ -223,7 +223,7 @@ namespace VisualInsight
 
 			DataCommand cmd = new DataCommand("GetProjectTemplates");
 			var ds = (DataSet)cmd.Execute(true);
-			return DataAccessManager.DataTableToJSON(ds.Tables[0]);
+			return PDF.DataTableToJSON(ds.Tables[0]);
 		}
 
 		public object GetNotification(ulong userid, System.Web.UI.Page page)
@@ -329,7 +329,7 @@ namespace VisualInsight
 					pv.haspreviousversion = true;
 				pv.version = Convert.ToUInt64(dt.Rows.Count);
 				pv.islatestversion = true;
-				pv.versiondata = DataAccessManager.DataTableToJSON(ds.Tables[1]);
+				pv.versiondata = PDF.DataTableToJSON(ds.Tables[1]);
 				return pv;
 
 
@@ -356,7 +356,7 @@ namespace VisualInsight
 					pv.haspreviousversion = true;
 				pv.version = Convert.ToUInt64(dt.Rows.Count);
 				pv.islatestversion = false;
-				pv.versiondata = DataAccessManager.DataTableToJSON(ds.Tables[1]);
+				pv.versiondata = PDF.DataTableToJSON(ds.Tables[1]);
 				return pv;
 			}
 			return null;
