@@ -11,7 +11,7 @@ if mysql -uroot -e "CREATE DATABASE visualinsight" 2>/dev/null; then
 	mysql -uroot visualinsight < $root/App_Data/schema.sql
 fi
 mysql -uroot -e "CREATE USER IF NOT EXISTS visualinsight@localhost IDENTIFIED BY 'visualinsight'; GRANT ALL ON visualinsight.* TO visualinsight@localhost"
-pkill -f 'aiosmtpd|fastcgi-mono-server4|nginx: master process nginx -p /tmp/visualinsight' && sleep 1 || true
+pkill -f "aiosmtpd|fastcgi-mono-server4|nginx: master process nginx -p $run" && sleep 1 || true
 PYTHONUNBUFFERED=1 nohup aiosmtpd -n -l 127.0.0.1:2525 > $run/mail.log 2>&1 &
 MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:$root /socket=tcp:127.0.0.1:9000 > $run/fastcgi.log 2>&1 &
 cat > $run/nginx.conf <<CONF
