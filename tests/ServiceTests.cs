@@ -58,6 +58,8 @@ namespace Tests
 			Assert.Equal(id, user["userid"]);
 			Assert.Equal("Ann", user["firstname"]);
 			Assert.Null(Call("AuthenticateUser", new { profile.email, password = "wrong" }));
+			Assert.ThrowsAny<ArgumentException>(() => Call("CreateProfile", new { userid = id, profile.email, password = "wrong" })); // refused while no one is signed in
+			Assert.Null(Call("AuthenticateUser", new { profile.email, password = "wrong" }));
 		}
 
 		[Fact]
@@ -82,8 +84,11 @@ namespace Tests
 		[Fact]
 		public void ChangePasswordLetsTheUserSignInWithTheNewOne()
 		{
+			dynamic other = SignUp();
 			dynamic user = SignUp();
 			Assert.True(Call("ChangePassword", new { userid = user["userid"], password = "changed" }));
+			Call("ChangePassword", new { userid = other["userid"], password = "changed" });
+			Assert.Null(Call("AuthenticateUser", new { email = other["email"], password = "changed" }));
 			Assert.Equal(user["userid"], Call("AuthenticateUser", new { email = user["email"], password = "changed" })["userid"]);
 		}
 

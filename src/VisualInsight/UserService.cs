@@ -92,7 +92,7 @@ namespace VisualInsight
 		public object CreateProfile(User user, System.Web.UI.Page page)
 		{
 			Elsabex.DataAccessControl.DataCommand cmd = new DataCommand("CreateProfile");
-			cmd.Add("userid", user.userid, ParameterDirection.Input);
+			cmd.Add("userid", user.userid > 0 ? (page.Session["user"] as User).userid : 0, ParameterDirection.Input);
 			cmd.Add("email", user.email, ParameterDirection.Input);
 			cmd.Add("password", user.password, ParameterDirection.Input);
 			cmd.Add("firstname", user.firstname, ParameterDirection.Input);
@@ -192,7 +192,7 @@ namespace VisualInsight
 		{
 			Elsabex.DataAccessControl.DataCommand cmd;
 			cmd = new DataCommand("SetUserPassword");
-			cmd.Add("userid", user.userid, ParameterDirection.Input);
+			cmd.Add("userid", (page.Session["user"] as User).userid, ParameterDirection.Input);
 			cmd.Add("password", user.password, ParameterDirection.Input);
 			return cmd.ExecuteNonQuery();
 		}
