@@ -143,6 +143,9 @@ namespace Tests
 			Assert.True(Call("DeleteFile", upload));
 			Assert.False(File.Exists(file));
 			Assert.False(Call("DeleteFile", upload));
+			File.WriteAllText(FilePath + "kept.txt", "kept");
+			Assert.False(Call("DeleteFile", new { pCount = 0, FolderName = "..\\..", FileName = "kept.txt" }));
+			Assert.True(File.Exists(FilePath + "kept.txt"));
 		}
 
 		[Fact]

@@ -299,8 +299,8 @@ namespace VisualInsight
 
 			string folder = "U" + user.userid;
 			string baseLocation = ConfigurationManager.AppSettings["FilePath"];
-			string localUpload = baseLocation + folder + "\\PRO" + (fd.pCount + 1) + "\\" + fd.FolderName + "\\" + fd.FileName;
-			if (File.Exists(localUpload))
+			string localUpload = Path.GetFullPath(baseLocation + folder + "\\PRO" + (fd.pCount + 1) + "\\" + fd.FolderName + "\\" + fd.FileName);
+			if (localUpload.StartsWith(Path.GetFullPath(baseLocation + folder) + Path.DirectorySeparatorChar) && File.Exists(localUpload))
 			{
 				File.Delete(localUpload);
 				return true;
