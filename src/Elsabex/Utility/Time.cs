@@ -8,7 +8,7 @@ namespace Elsabex.Utility
 		{
 
 			TimeSpan span = new TimeSpan(DateTime.Now.Ticks - dt.Ticks);
-			double totalSecs = Math.Abs(span.TotalSeconds);
+			double totalSecs = span.TotalSeconds;
 
 			if (totalSecs < 0) return "not yet";
 			if (totalSecs < 60) return (span.Seconds == 1) ? "one second ago" : span.Seconds + " seconds ago";
