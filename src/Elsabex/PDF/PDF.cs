@@ -10,8 +10,8 @@ namespace Elsabex.PDF
 	{
 		public static void ReplaceHtmlWithData(XmlDocument doc, string id, string value)
 		{
-			XmlNodeList listNodes1 = doc.SelectNodes("//*[@id='" + id + "']");
-			foreach (XmlNode node in listNodes1)
+			XmlNodeList nodeList = doc.SelectNodes("//*[@id='" + id + "']");
+			foreach (XmlNode node in nodeList)
 			{
 				node.InnerText = HttpUtility.HtmlDecode(value);
 			}
