@@ -276,7 +276,7 @@ namespace VisualInsight
 			DataCommand cmd = new DataCommand("IsEmailExists");
 			cmd.Add("email", user.email, ParameterDirection.Input);
 			cmd.Add("status", 0, ParameterDirection.Output);
-			return (ulong)cmd.ExecuteWithResult("status") == 1;
+			return cmd.ExecuteWithResult("status") == 1;
 
 		}
 
@@ -286,7 +286,7 @@ namespace VisualInsight
 			DataCommand cmd = new DataCommand("IsOrgExists");
 			cmd.Add("orgname", user.organization, ParameterDirection.Input);
 			cmd.Add("status", 0, ParameterDirection.Output);
-			return (ulong)cmd.ExecuteWithResult("status") == 1;
+			return cmd.ExecuteWithResult("status") == 1;
 
 		}
 
