@@ -242,7 +242,7 @@ namespace VisualInsight
 					notify.firstname = row["firstname"].ToString();
 					notify.lastname = row["lastname"].ToString();
 					notify.message = row["Message"].ToString();
-					notify.timestamp = Time.GetTimeAgo(Convert.ToDateTime(row["TimeStamp"].ToString())).ToString();
+					notify.timestamp = Time.GetTimeAgo(Convert.ToDateTime(row["TimeStamp"].ToString()));
 					lst.Add(notify);
 				}
 				output.notification = lst;
