@@ -93,9 +93,7 @@ namespace Elsabex
             pdfConverter.PdfDocumentOptions.BottomMargin = 0;
             pdfConverter.PdfDocumentOptions.ShowFooter = false;
             pdfConverter.PdfDocumentOptions.ShowHeader = false;
-            byte[] pdfBuffer = pdfConverter.GetPdfBytesFromHtmlString(GetAsHTML(), baseURL);
-
-            return pdfBuffer;
+            return pdfConverter.GetPdfBytesFromHtmlString(GetAsHTML(), baseURL);
         }
     }
 }
